@@ -15,13 +15,11 @@ namespace FistVR
 
     public enum FireArmRoundClass
     {
-        FMJ,
-        AP
+        FMJ
     }
 
     public enum FVRSoundEnvironment
     {
-        None,
         Outdoors
     }
 

@@ -166,7 +166,6 @@ namespace UnityEngine
 
     public enum ParticleSystemStopBehavior
     {
-        StopEmittingAndClear,
         StopEmitting
     }
 
@@ -375,7 +374,6 @@ namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode
     {
-        Off,
         On,
         ShadowsOnly
     }
