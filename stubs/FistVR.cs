@@ -98,7 +98,7 @@ namespace FistVR
             return true;
         }
 
-        public FVRFireArmRound EjectRound(Vector3 position, Vector3 velocity, Vector3 angularVelocity, bool forceCaseLessEject)
+        public void EjectRound(Vector3 position, Vector3 velocity, Vector3 angularVelocity, bool forceCaseLessEject)
         {
             FVRFireArmRound round = m_round;
             m_round = null;
@@ -106,7 +106,6 @@ namespace FistVR
             {
                 Firearm.Events.Add("ejected " + (round.IsSpent ? "spent " : "live ") + round.RoundClass + " at " + velocity.magnitude.ToString("F1") + " m/s");
             }
-            return round;
         }
 
         public void Autochamber(FireArmRoundClass roundClass)

@@ -224,9 +224,7 @@ namespace UnityEngine
 
         public static float Angle(Vector3 from, Vector3 to)
         {
-            float lengths = from.magnitude * to.magnitude;
-            if (lengths < 1e-15f) return 0f;
-            float cos = (from.x * to.x + from.y * to.y + from.z * to.z) / lengths;
+            float cos = (from.x * to.x + from.y * to.y + from.z * to.z) / (from.magnitude * to.magnitude);
             return (float)(Math.Acos(Mathf.Clamp(cos, -1f, 1f)) * 180.0 / Math.PI);
         }
 

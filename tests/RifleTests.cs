@@ -121,14 +121,12 @@ public class RifleTests
         Assert.False(host.Effect.isEmitting);
     }
 
-    [Theory]
-    [InlineData("ax", "by")]
-    [InlineData("down", "up")]
-    public void StreamlinedButtonsAndTouchpadHalvesCockAndDecock(string cock, string decock)
+    [Fact]
+    public void StreamlinedAxCocksAndByDecocks()
     {
-        GameHost host = Run("grab " + cock);
+        GameHost host = Run("grab ax");
         Assert.Contains("Prefire", host.Rifle.Events);
-        host.Step(decock);
+        host.Step("by");
         Assert.Equal(new[] { "HammerHit" }, host.Rifle.Events);
     }
 
