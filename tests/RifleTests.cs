@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using Xunit;
 
-// Each job of shared/jobs.md, run as example/ runs it, then the rules the jobs rest on.
 public class RifleTests
 {
     private static GameHost Run(string words, GameHost host = null)
@@ -22,7 +21,7 @@ public class RifleTests
     }
 
     [Fact]
-    public void Job1_TouchpadDownCocksTheHammer()
+    public void TouchpadDownCocksTheHammer()
     {
         GameHost host = Run("grab down");
         Assert.Contains("Prefire", host.Rifle.Events);
@@ -30,13 +29,13 @@ public class RifleTests
     }
 
     [Fact]
-    public void Job2_SwipeBackPastTheHammerCocksIt()
+    public void SwipeBackPastTheHammerCocksIt()
     {
         Assert.Equal(35f, Run("grab swipe").Rifle.Hammer.localEulerAngles.x, 1);
     }
 
     [Fact]
-    public void Job3_TouchpadDownWhenCockedOpensTheBreechAndEjects()
+    public void TouchpadDownWhenCockedOpensTheBreechAndEjects()
     {
         GameHost host = Run("grab down down");
         Assert.Equal(new[] { "BreachOpen", "BipodOpen", "ejected live FMJ at 1.5 m/s" }, host.Rifle.Events);
@@ -48,7 +47,7 @@ public class RifleTests
     }
 
     [Fact]
-    public void Job4_TouchpadUpClosesTheBreech()
+    public void TouchpadUpClosesTheBreech()
     {
         GameHost host = Run("grab down down load up");
         Assert.Contains("BreachClose", host.Rifle.Events);
@@ -57,7 +56,7 @@ public class RifleTests
     }
 
     [Fact]
-    public void Job5_TouchpadUpWithTheBreechClosedDecocks()
+    public void TouchpadUpWithTheBreechClosedDecocks()
     {
         GameHost host = Run("grab down up");
         Assert.Equal(new[] { "HammerHit" }, host.Rifle.Events);
@@ -66,7 +65,7 @@ public class RifleTests
     }
 
     [Fact]
-    public void Job6_TriggerDropsTheHammerAndFires()
+    public void TriggerDropsTheHammerAndFires()
     {
         GameHost host = Run("grab down trigger");
         Assert.Equal(new[] { "HammerHit", "shot FMJ from (0.00, 0.01, 0.70) along (0.00, 0.00, 1.00)", "smoke", "recoil", "gunshot FMJ Outdoors" }, host.Rifle.Events);
@@ -75,7 +74,7 @@ public class RifleTests
     }
 
     [Fact]
-    public void Job7_HandsTogetherRackTheBreechOpenAndApartClose()
+    public void HandsTogetherRackTheBreechOpenAndApartClose()
     {
         GameHost host = Run("grab down trigger down grip together");
         Assert.Contains("ejected spent FMJ at 1.5 m/s", host.Rifle.Events);
@@ -85,7 +84,7 @@ public class RifleTests
     }
 
     [Fact]
-    public void Job8_ABreechLeftOpenClosesOnRegrab()
+    public void ABreechLeftOpenClosesOnRegrab()
     {
         GameHost host = Run("grab down down release grab");
         Assert.Contains("BreachClose", host.Rifle.Events);
@@ -93,7 +92,7 @@ public class RifleTests
     }
 
     [Fact]
-    public void Job9_CockedHammerHidesOnTheScopeAndShowsOffIt()
+    public void CockedHammerHidesOnTheScopeAndShowsOffIt()
     {
         GameHost host = Run("grab down");
         Assert.Equal(ShadowCastingMode.On, host.HammerRenderer.shadowCastingMode);
@@ -104,7 +103,7 @@ public class RifleTests
     }
 
     [Fact]
-    public void Job10_VaultSavesAndRestoresTheLiveRound()
+    public void VaultSavesAndRestoresTheLiveRound()
     {
         GameHost host = Run("save grab down trigger");
         Assert.Equal(new[] { FireArmRoundClass.FMJ }, host.Saved);
@@ -113,7 +112,7 @@ public class RifleTests
     }
 
     [Fact]
-    public void Job11_EffectStopsAfterDelayPlusDuration()
+    public void EffectStopsAfterDelayPlusDuration()
     {
         GameHost host = Run("grab grab");
         Assert.True(host.Effect.isEmitting);
