@@ -345,8 +345,8 @@ namespace GarlaTro.Breech
                 return;
             }
             float currentDistance = Vector3.Distance(hand.PalmTransform.position, AltGrip.m_hand.PalmTransform.position);
-            bool canManipulateBreech = Chamber != null && Chamber.IsFull && !Chamber.IsSpent;
-            bool chamberedRoundClipping = m_isHammerCocked && canManipulateBreech && m_state == BreechRifleState.HammerBackBreechClosed;
+            bool hasLiveRound = Chamber != null && Chamber.IsFull && !Chamber.IsSpent;
+            bool chamberedRoundClipping = m_isHammerCocked && hasLiveRound && m_state == BreechRifleState.HammerBackBreechClosed;
             bool resetDistance = !m_isHammerCocked || chamberedRoundClipping;
             if (resetDistance || m_lastDistanceBetweenGrips < 0f)
             {
