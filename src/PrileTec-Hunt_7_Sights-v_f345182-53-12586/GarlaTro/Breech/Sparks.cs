@@ -24,7 +24,7 @@ namespace GarlaTro.Breech
             HammerForward,
             HammerBackBreechClosed,
             HammerBackBreechOpen
-            }
+        }
 
         [Header("Chamber Settings")]
         public FVRFireArmChamber Chamber;
@@ -246,8 +246,7 @@ namespace GarlaTro.Breech
 
         private bool IsLeverClosed()
         {
-            float diff = Mathf.Abs(m_curLeverRot - LeverAngleRange.y);
-            return diff < LeverClosedTolerance;
+            return Mathf.Abs(m_curLeverRot - LeverAngleRange.y) < LeverClosedTolerance;
         }
 
         private void HandleInputControls(FVRViveHand hand)
@@ -325,11 +324,10 @@ namespace GarlaTro.Breech
 
         private void HandleHammerRelease(FVRViveHand hand)
         {
-            bool isLeverClosed = IsLeverClosed();
             if (m_state == BreechRifleState.HammerBackBreechClosed)
             {
                 // Only drop hammer / fire if the lever is fully closed and trigger is clicked
-                if (isLeverClosed && hand.Input.TriggerDown && !m_triggerWasHeldOnGrab)
+                if (IsLeverClosed() && hand.Input.TriggerDown && !m_triggerWasHeldOnGrab)
                 {
                     DropHammer();
                     m_state = BreechRifleState.HammerForward;
@@ -356,10 +354,9 @@ namespace GarlaTro.Breech
             {
                 // Relative velocity between the two hands
                 Vector3 relativeVel = hand.Input.VelLinearWorld - AltGrip.m_hand.Input.VelLinearWorld;
-                float handVelMagnitude = relativeVel.magnitude;
 
                 // Limit the per-frame distance change to what the relative hand speed allows
-                float maxAllowedChange = handVelMagnitude * Time.deltaTime * 2.0f;
+                float maxAllowedChange = relativeVel.magnitude * Time.deltaTime * 2.0f;
                 float distanceChange = Mathf.Clamp(m_lastDistanceBetweenGrips - currentDistance, -maxAllowedChange, maxAllowedChange);
 
                 m_lastDistanceBetweenGrips = currentDistance;
@@ -476,11 +473,7 @@ namespace GarlaTro.Breech
             Fire(Chamber, GetMuzzle(), true);
             FireMuzzleSmoke();
 
-            bool twoHands = IsTwoHandStabilized();
-            bool foregrip = IsForegripStabilized();
-            bool shoulder = IsShoulderStabilized();
-
-            Recoil(twoHands, foregrip, shoulder);
+            Recoil(IsTwoHandStabilized(), IsForegripStabilized(), IsShoulderStabilized());
             PlayAudioGunShot(Chamber.GetRound(), GM.CurrentPlayerBody.GetCurrentSoundEnvironment(), 1f);
         }
 
